@@ -321,11 +321,13 @@ internal static class ModConfigIntegration
                     GD.PrintErr($"[CustomSkeletonLoader] Error processing {tp}:\n{ex}");
                     failCount++;
                 }
-
-                // Logs progress every 25 entries and once more after the last entry. With 150
-                // paths, for example, lines appear at 25, 50 … 150.
-                if ((idx + 1) % 25 == 0 || idx + 1 == tresPaths.Length)
-                    GD.Print($"[CustomSkeletonLoader] Progress: {idx + 1}/{tresPaths.Length} (ok={successCount} fail={failCount} skip={skippedCount})");
+                finally
+                {
+                    // Logs progress every 25 entries and once more after the last entry, also after
+                    // an entry that was skipped or failed. With 150 paths, lines appear at 25, 50 … 150.
+                    if ((idx + 1) % 25 == 0 || idx + 1 == tresPaths.Length)
+                        GD.Print($"[CustomSkeletonLoader] Progress: {idx + 1}/{tresPaths.Length} (ok={successCount} fail={failCount} skip={skippedCount})");
+                }
             }
 
             sw.Stop();
@@ -389,7 +391,7 @@ internal static class ModConfigIntegration
                             string dest = Path.Combine(target, Path.GetFileName(f));
                             // Files already in the target are never overwritten, so the first
                             // folder's atlas and textures take priority when names clash.
-                            if (!File.Exists(dest)) File.Copy(f, dest);
+                            if (!File.Exists(dest)) File.Move(f, dest);
                         }
                         // 目录为空时删除
                         if (Directory.GetFiles(dir).Length == 0)

@@ -115,7 +115,6 @@ public static class ClassDB
 public enum Error
 {
     Ok = 0,
-    Failed = 1,
     FileNotFound = 7,
     FileCorrupt = 16,
 }

@@ -10,12 +10,8 @@ namespace MegaCrit.Sts2.Core.Assets
         /// <summary>Loads through ResourceLoader and caches by path.</summary>
         public static Resource LoadAsset(string path)
         {
-            if (!Cache.TryGetValue(path, out var resource))
-            {
-                resource = ResourceLoader.Load<Resource>(path)!;
-                if (resource != null)
-                    Cache[path] = resource;
-            }
+            if (!Cache.TryGetValue(path, out var resource) && ResourceLoader.Load<Resource>(path) is { } loaded)
+                Cache[path] = resource = loaded;
             return resource!;
         }
 

@@ -73,9 +73,7 @@ namespace CustomSkeletonLoader
                     }
                 }
                 var animState = spineSprite.GetAnimationState();
-                // The third argument is the track index, so this always plays on track 0 whatever
-                // track was passed in.
-                animState?.SetAnimation(animName, loop, 0);
+                animState?.SetAnimation(animName, loop, track);
             }
             catch (Exception ex)
             {

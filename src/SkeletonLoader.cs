@@ -268,7 +268,7 @@ namespace CustomSkeletonLoader
 
                 // Godot returns the error as an integer Variant, cast down to the Error enum;
                 // anything but Ok aborts the build.
-                var atlasError = (Godot.Error)(long)(int)atlasResource.Call("load_from_atlas_file", atlasPath);
+                var atlasError = (Godot.Error)(int)atlasResource.Call("load_from_atlas_file", atlasPath);
                 if (atlasError != Godot.Error.Ok)
                 {
                     ModLogger.Warn($"[CustomSkeletonLoader] Failed to load atlas for {name}: {atlasError}");
@@ -283,7 +283,7 @@ namespace CustomSkeletonLoader
                     return null;
                 }
 
-                var skelError = (Godot.Error)(long)(int)skelFileResource.Call("load_from_file", skelPath);
+                var skelError = (Godot.Error)(int)skelFileResource.Call("load_from_file", skelPath);
                 if (skelError != Godot.Error.Ok)
                 {
                     ModLogger.Warn($"[CustomSkeletonLoader] Failed to load skeleton for {name}: {skelError}");

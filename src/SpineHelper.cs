@@ -109,8 +109,7 @@ namespace CustomSkeletonLoader
         {
             var skelDataObj = skelData.AsGodotObject();
             if (skelDataObj == null) return "";
-            Godot.Variant resPathVariant = skelDataObj.Get("resource_path");
-            var resPath = resPathVariant.AsString();
+            var resPath = skelDataObj.Get("resource_path").AsString();
             // A resource built at runtime has no resource_path, so an already-replaced skeleton
             // gives no name and is not replaced again.
             if (!string.IsNullOrEmpty(resPath))

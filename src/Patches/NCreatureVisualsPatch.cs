@@ -1,7 +1,6 @@
 using Godot;
 using MegaCrit.Sts2.Core.Nodes.Combat;
 using HarmonyLib;
-using MegaCrit.Sts2.Core.Bindings.MegaSpine;
 
 namespace CustomSkeletonLoader.Patches
 {
@@ -18,9 +17,7 @@ namespace CustomSkeletonLoader.Patches
 
                 if (__instance.SpineBody == null) return;
 
-                // Only a MegaSpineBinding exposes the underlying node; other body types are left
-                // as they are.
-                var spineObj = (__instance.SpineBody as MegaSpineBinding)?.BoundObject as GodotObject;
+                var spineObj = __instance.SpineBody.BoundObject;
                 if (spineObj == null) return;
 
                 var name = SpineHelper.GetSkeletonName(spineObj);

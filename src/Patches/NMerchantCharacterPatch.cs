@@ -32,8 +32,7 @@ namespace CustomSkeletonLoader.Patches
 
                 ModLogger.Debug("[CustomSkeletonLoader] NMerchantCharacter intercepting: " + skeletonName);
 
-                child.Call(new StringName("set_skeleton_data_res"),
-                    skelData.BoundObject as GodotObject);
+                child.Call("set_skeleton_data_res", skelData.BoundObject);
                 // Starts some animation at once, since the new data replaces whatever was playing.
                 SpineHelper.PlayFirstAvailableAnimation(child, true);
                 ModLogger.Debug("[CustomSkeletonLoader] NMerchantCharacter replaced and animation started: " + skeletonName);
@@ -42,7 +41,6 @@ namespace CustomSkeletonLoader.Patches
                 // queued for deletion.
                 if (GodotObject.IsInstanceValid(__instance) && __instance.IsInsideTree() && !__instance.IsQueuedForDeletion())
                 {
-                    var instanceRef = __instance;
                     // Deferred until after the original _Ready has run, then asks for
                     // "relaxed_loop" by name; if the custom skeleton lacks it, the call's
                     // exception is caught and logged below.
@@ -50,16 +48,15 @@ namespace CustomSkeletonLoader.Patches
                     {
                         try
                         {
-                            if (GodotObject.IsInstanceValid(instanceRef) && instanceRef.IsInsideTree())
+                            if (GodotObject.IsInstanceValid(__instance) && __instance.IsInsideTree())
                             {
-                                instanceRef.Call(new StringName("PlayAnimation"),
-                                    "relaxed_loop", true);
+                                __instance.Call("PlayAnimation", "relaxed_loop", true);
                                 ModLogger.Debug("[CustomSkeletonLoader] NMerchantCharacter: deferred animation replay completed");
                             }
                         }
-                        catch (Exception ex2)
+                        catch (Exception deferredEx)
                         {
-                            ModLogger.Warn("[CustomSkeletonLoader] NMerchantCharacter deferred animation error: " + ex2.Message);
+                            ModLogger.Warn("[CustomSkeletonLoader] NMerchantCharacter deferred animation error: " + deferredEx.Message);
                         }
                     }).CallDeferred();
                     ModLogger.Debug("[CustomSkeletonLoader] NMerchantCharacter animation replay scheduled");

@@ -55,11 +55,6 @@ namespace CustomSkeletonLoader.Patches
 
                 ModLogger.Warn("[CustomSkeletonLoader] [MerchantHand] intercepting: " + skeletonName + ", scheduling deferred replacement");
 
-                // Locals captured for the deferred callback, which runs after this method has
-                // returned.
-                var handRef = __instance;
-                var parentRef = parent;
-
                 // Deferred to the next idle point so the swap happens after _Ready finishes; the
                 // parent may be freed or leave the tree by then, hence the checks inside.
                 Callable.From(delegate
@@ -67,15 +62,14 @@ namespace CustomSkeletonLoader.Patches
                     try
                     {
                         // 1. Basic Sanity Checks
-                        if (!GodotObject.IsInstanceValid(parentRef) || !parentRef.IsInsideTree())
+                        if (!GodotObject.IsInstanceValid(parent) || !parent.IsInsideTree())
                         {
                             ModLogger.Warn("[CustomSkeletonLoader] [MerchantHand] parent no longer valid, skipping");
                             return;
                         }
 
                         // 2. Set the custom skeleton via C# Godot Bridge
-                        parentRef.Call(new StringName("set_skeleton_data_res"),
-                            skelData.BoundObject as GodotObject);
+                        parent.Call("set_skeleton_data_res", skelData.BoundObject);
                         ModLogger.Warn("[CustomSkeletonLoader] [MerchantHand] skeleton_data_res replaced");
 
                         // 3. Reflect and re-initialize internal logic fields
@@ -94,10 +88,10 @@ namespace CustomSkeletonLoader.Patches
 
                         // The controller is read after the swap, so GetSkeleton returns the newly
                         // set skeleton.
-                        var ms = animField.GetValue(handRef) as MegaSprite;
-                        if (ms != null)
+                        var animController = animField.GetValue(__instance) as MegaSprite;
+                        if (animController != null)
                         {
-                            MegaSkeleton skeleton = ms.GetSkeleton();
+                            MegaSkeleton skeleton = animController.GetSkeleton();
                             if (skeleton != null)
                             {
                                 // Re-link the rotate_me bone
@@ -106,7 +100,7 @@ namespace CustomSkeletonLoader.Patches
                                 {
                                     // Overwrites the bone cached by the original _Ready, which
                                     // belonged to the replaced skeleton.
-                                    boneField.SetValue(handRef, bone);
+                                    boneField.SetValue(__instance, bone);
                                     ModLogger.Warn("[CustomSkeletonLoader] [MerchantHand] 'rotate_me' bone re-initialized");
                                 }
                                 else
@@ -117,7 +111,7 @@ namespace CustomSkeletonLoader.Patches
                                 }
 
                                 // 4. Play the first animation of the new skeleton
-                                MegaAnimationState animState = ms.GetAnimationState();
+                                MegaAnimationState animState = animController.GetAnimationState();
                                 if (animState != null)
                                 {
                                     var animations = skeleton?.GetData()?.GetAnimations();

@@ -30,17 +30,16 @@ namespace CustomSkeletonLoader.Patches
                     return true;
                 }
                 ModLogger.Debug($"[CustomSkeletonLoader] NSpineAutoPlayer: scheduling deferred replacement for {name}");
-                var parentRef = parent;
                 // The swap runs deferred, after the current frame's processing, and the validity
                 // check handles a node freed in between.
                 Callable.From(() =>
                 {
                     try
                     {
-                        if (GodotObject.IsInstanceValid(parentRef) && parentRef.IsInsideTree() && !parentRef.IsQueuedForDeletion())
+                        if (GodotObject.IsInstanceValid(parent) && parent.IsInsideTree() && !parent.IsQueuedForDeletion())
                         {
-                            parentRef.Call("set_skeleton_data_res", skelData.BoundObject);
-                            SpineHelper.PlayFirstAvailableAnimation(parentRef);
+                            parent.Call("set_skeleton_data_res", skelData.BoundObject);
+                            SpineHelper.PlayFirstAvailableAnimation(parent);
                             ModLogger.Debug($"[CustomSkeletonLoader] NSpineAutoPlayer: deferred skeleton replacement + animation started for {name}");
                         }
                         else

@@ -129,12 +129,12 @@ internal static class ModConfigIntegration
                     dirFileCount++;
                 }
 
-                foreach (string sklFile in Directory.GetFiles(dir, "*.skel"))
+                foreach (string skelFile in Directory.GetFiles(dir, "*.skel"))
                 {
                     // Every .skel is written under the same name. If there are several, the last
                     // one copied is the one that stays.
                     string unifiedSkel = Path.Combine(unifiedDir, baseName + ".skel");
-                    File.Copy(sklFile, unifiedSkel, overwrite: true);
+                    File.Copy(skelFile, unifiedSkel, overwrite: true);
                     dirFileCount++;
                 }
 
@@ -279,10 +279,10 @@ internal static class ModConfigIntegration
 
             for (int idx = 0; idx < tresPaths.Length; idx++)
             {
-                string tp = tresPaths[idx];
+                string tresPath = tresPaths[idx];
                 try
                 {
-                    byte[] bytes = LoadResBytes(tp);
+                    byte[] bytes = LoadResBytes(tresPath);
                     if (bytes == null || bytes.Length == 0)
                     {
                         failCount++;
@@ -290,7 +290,7 @@ internal static class ModConfigIntegration
                     }
 
                     string content = System.Text.Encoding.UTF8.GetString(bytes);
-                    var parsed = TresFileParser.Parse(tp, content);
+                    var parsed = TresFileParser.Parse(tresPath, content);
 
                     // A .tres counts as valid only if both the atlas and skel references were
                     // matched. A .tres where uid comes after path fails the regex and is skipped
@@ -318,7 +318,7 @@ internal static class ModConfigIntegration
                 }
                 catch (Exception ex)
                 {
-                    GD.PrintErr($"[CustomSkeletonLoader] Error processing {tp}:\n{ex}");
+                    GD.PrintErr($"[CustomSkeletonLoader] Error processing {tresPath}:\n{ex}");
                     failCount++;
                 }
                 finally

@@ -363,7 +363,7 @@ internal static class ModConfigIntegration
         try
         {
             // 计算每个目录的 .skel MD5 指纹
-            var skelFingerprints = new Dictionary<string, string>(); // hash -> targetName
+            var skelFingerprints = new Dictionary<string, string>(); // hash -> target folder
             
             string[] dirs = Directory.GetDirectories(exportDir);
             foreach (string dir in dirs)
